@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class Ground : MonoBehaviour
+{
+    /// <summary>
+    /// Clicking empty ground clears the selection.
+    /// </summary>
+    void OnMouseDown()
+    {
+        Control.Instance.DeselectAll();
+    }
+}
