@@ -296,8 +296,8 @@ public class EnemyAI : MonoBehaviour {
 
     private void ComputeDistancesFrom(int from, int current, int currentDistance)
     {
-        // Paths are explored depth-first and each node is visited once per source, so the first
-        // reaching path is kept even when it is not the shortest.
+        // Paths are explored depth-first and a node is let go when the walk returns from it, so
+        // every path without a loop is tried and the shortest distance is kept.
         if (mVisited[current])
             return;
         mVisited[current] = true;
@@ -314,6 +314,7 @@ public class EnemyAI : MonoBehaviour {
             int neighbor = mNeighbors[current][i];
             ComputeDistancesFrom(from, neighbor, currentDistance + 1);
         }
+        mVisited[current] = false;
     }
 
     private void InitArrays()

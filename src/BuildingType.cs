@@ -1,0 +1,15 @@
+/// <summary>
+/// The kinds of building. INVALID is the zero value and pads the short rows of Building.Chains;
+/// RELEASE_PLACEHOLDER shares that value, which is why chain scans skip it.
+/// </summary>
+public enum BuildingType
+{
+    INVALID = 0,
+    RELEASE_PLACEHOLDER = INVALID,
+    COWHOUSE,
+    FARMHOUSE,
+    SCHOOL,
+    BARRACKS,
+    CHURCH,
+    CATHEDRAL
+}
