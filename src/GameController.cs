@@ -662,6 +662,8 @@ public class GameController : MonoBehaviour
 
         // animation
         building.CaptureFailure(CurrentPlayer, killedUnits);
+
+        UpdateCapturedLadders();
     }
 
     public void AnimationEnded()
