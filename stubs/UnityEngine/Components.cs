@@ -62,7 +62,6 @@ namespace UnityEngine
         public Material(string name) { this.name = name; }
 
         public void SetFloat(string propertyName, float value) { mFloats[propertyName] = value; }
-        public float GetFloat(string propertyName) { float v; mFloats.TryGetValue(propertyName, out v); return v; }
 
         public Color GetColor(string propertyName)
         {
@@ -156,15 +155,9 @@ namespace UnityEngine
     {
         private List<AnimationState> mStates = new List<AnimationState>();
 
-        public bool isPlaying { get; private set; }
-
         public void AddClip(string clipName) { mStates.Add(new AnimationState { name = clipName }); }
 
-        public bool Play()
-        {
-            isPlaying = mStates.Count > 0;
-            return isPlaying;
-        }
+        public bool Play() { return mStates.Count > 0; }
 
         public IEnumerator GetEnumerator() { return mStates.GetEnumerator(); }
 

@@ -370,7 +370,7 @@ namespace UnityEngine
         private static readonly bool[] sUp = new bool[3];
         private static float sWheel;
 
-        public static Vector3 mousePosition { get; private set; } = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+        public static Vector3 mousePosition { get; } = new Vector3(Screen.width / 2, Screen.height / 2, 0);
 
         public static bool GetKey(KeyCode key) { return sKeys.Contains(key); }
         public static bool GetMouseButton(int button) { return sHeld[button]; }
@@ -392,8 +392,6 @@ namespace UnityEngine
                 (held ? sDown : sUp)[button] = true;
             sHeld[button] = held;
         }
-
-        public static void SetMousePosition(Vector3 position) { mousePosition = position; }
 
         /// <summary>Turns the wheel for the next frame.</summary>
         public static void Scroll(float delta) { sWheel += delta; }

@@ -83,8 +83,6 @@ namespace UnityEngine
             Engine.Register(this);
         }
 
-        public GameObject() : this("New Game Object") { }
-
         public Transform transform { get { return (Transform)mComponents[0]; } }
         public GameObject gameObject { get { return this; } }
 
