@@ -33,8 +33,8 @@ public class SuspicionBar : MonoBehaviour
       Logger.Error("Starting new suspicion animation while another is still running.");
     }
 
-    // Does nothing when the value is unchanged, so Working is not set.
-    if(GameController.Instance.Suspicion != mDisplayedSuspicion)
+    // Does nothing when the value is unchanged and no tween was stopped, so Working is not set.
+    if(Working || GameController.Instance.Suspicion != mDisplayedSuspicion)
     {
       Working = true;
       mDisplayedSuspicion = GameController.Instance.Suspicion;

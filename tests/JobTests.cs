@@ -110,6 +110,16 @@ public class JobTests
         Assert.Equal(5, Play.Building("Farmhouse").StoredUnits[0]);
         Assert.Equal(35, GameController.Instance.Suspicion, 3);
         Assert.True(GameController.Instance.CanPlay());
+
+        // asked again while its tween runs, the bottle still ends at the suspicion
+        SuspicionBar bar = GameController.Instance.GUI.GetComponent<GameGUI>().SuspicionMeter.GetComponent<SuspicionBar>();
+        GameController.Instance.SetSuspicion(70);
+        bar.AnimateSuspicion();
+        Engine.Run(0.1f);
+        bar.AnimateSuspicion();
+        Engine.Run(1);
+        Assert.Contains("Suspicion bottle: 70% full", Player.Screen());
+        Assert.False(bar.Working);
     }
 
     [Fact]
