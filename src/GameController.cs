@@ -236,7 +236,7 @@ public class GameController : MonoBehaviour
         return count;
     }
 
-    public int GetBuildginsCount()
+    public int GetBuildingsCount()
     {
         return Buildings.transform.childCount;
     }
@@ -352,7 +352,7 @@ public class GameController : MonoBehaviour
 
             GameObject gui = GUI;
             GameGUI gui_comp = gui.GetComponent<GameGUI>();
-            gui_comp.ShowTexbox("People got too suspicius and took back one of your buildings! Be more careful! Mooo!");
+            gui_comp.ShowTextbox("People got too suspicius and took back one of your buildings! Be more careful! Mooo!");
         }
         
     }

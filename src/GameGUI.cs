@@ -3,7 +3,7 @@ using UnityEngine;
 public class GameGUI : MonoBehaviour
 {
   /// <summary>
-  /// Shown as-is by ShowTexbox when the help button is pressed.
+  /// Shown as-is by ShowTextbox when the help button is pressed.
   /// </summary>
   const string HELP_TEXT = "MOOO!\n\n"
     + "Take control of the cows and help them to take over the world!\n\n"
@@ -46,7 +46,7 @@ public class GameGUI : MonoBehaviour
 
     GetElement("BuildingsCount").GetComponent<GUIText>().text =
       GameController.Instance.GetCapturedBuildingsCount(0) + "/" +
-      GameController.Instance.GetBuildginsCount();
+      GameController.Instance.GetBuildingsCount();
 
     GetElement("LaddersCount").GetComponent<GUIText>().text =
       GameController.Instance.CapturedLadders + "/" +
@@ -97,7 +97,7 @@ public class GameGUI : MonoBehaviour
 
       case "ButtonHelp":
         Control.Instance.DeselectAll();
-        ShowTexbox(HELP_TEXT);
+        ShowTextbox(HELP_TEXT);
         break;
 
       case "ButtonBuildingHelp":
@@ -106,7 +106,7 @@ public class GameGUI : MonoBehaviour
         // The help button must be a direct child of a BuildingOverlay for this lookup to work.
         Building building = target.transform.parent
           .GetComponent<BuildingOverlay>().Building.GetComponent<Building>();
-        ShowTexbox(building.HelpText);
+        ShowTextbox(building.HelpText);
         break;
     }
   }
@@ -116,7 +116,7 @@ public class GameGUI : MonoBehaviour
     return BottomBar.transform.FindChild(name).gameObject;
   }
 
-  public void ShowTexbox(string text)
+  public void ShowTextbox(string text)
   {
     Textbox.active = true;
     Textbox.GetComponent<Textbox>().Text = text;
