@@ -885,11 +885,11 @@ public class GameController : MonoBehaviour
             {
                 continue;
             }
-            Building pillow = Buildings.transform.GetChild(target).GetComponent<Building>();
-            if ((pillow.Owner == mCurrentPlayer) && (pillow.Type != BuildingType.COWHOUSE))
+            Building building = Buildings.transform.GetChild(target).GetComponent<Building>();
+            if ((building.Owner == mCurrentPlayer) && (building.Type != BuildingType.COWHOUSE))
             {
-                PanCamera(pillow.transform);
-                CaptureFailure(pillow, 1);
+                PanCamera(building.transform);
+                CaptureFailure(building, 1);
                 break;
             }
 

@@ -42,13 +42,13 @@ public class PlayerCamera : MonoBehaviour
 
 		// Set while Ctrl+arrow orbits so the same arrow key does not also pan, and edge scrolling
 		// pauses during the orbit.
-		bool hack = false;
+		bool orbiting = false;
 
 		if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl))
 		{
 			if(Input.GetKey(KeyCode.LeftArrow))
 			{
-				hack = true;
+				orbiting = true;
 				OrbitRotateAroundY((-Time.deltaTime*RotationSpeed));
 			}
 		}
@@ -57,13 +57,13 @@ public class PlayerCamera : MonoBehaviour
 		{
 			if(Input.GetKey(KeyCode.RightArrow))
 			{
-				hack = true;
+				orbiting = true;
 				OrbitRotateAroundY(Time.deltaTime*RotationSpeed);
 			}
 		}
 
 		Vector3 newPosition = transform.position;
-		if(MouseControl && !hack)
+		if(MouseControl && !orbiting)
 		{
 			if (Input.mousePosition.x >= 0.0f && Input.mousePosition.x < MouseBorderSize * Screen.width)
 			{
@@ -86,7 +86,7 @@ public class PlayerCamera : MonoBehaviour
 			}
 		}
 
-		if (!hack)
+		if (!orbiting)
 		{
 			if (Input.GetKey(KeyCode.LeftArrow))
 			{
