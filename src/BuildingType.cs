@@ -1,11 +1,10 @@
 /// <summary>
-/// The kinds of building. INVALID is the zero value and pads the short rows of Building.Chains;
-/// RELEASE_PLACEHOLDER shares that value, which is why chain scans skip it.
+/// The kinds of building. INVALID is the zero value and pads the short rows of Building.Chains,
+/// which is why chain scans skip it.
 /// </summary>
 public enum BuildingType
 {
     INVALID = 0,
-    RELEASE_PLACEHOLDER = INVALID,
     COWHOUSE,
     FARMHOUSE,
     SCHOOL,

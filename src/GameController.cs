@@ -694,7 +694,7 @@ public class GameController : MonoBehaviour
             for (int j = Building.Chains.GetLength(1) - 1; (!found && (j >= 0)); j--)
             {
                 // we cannot use zero
-                if (Building.Chains[i, j] == BuildingType.RELEASE_PLACEHOLDER)
+                if (Building.Chains[i, j] == BuildingType.INVALID)
                 {
                     continue;
                 }
