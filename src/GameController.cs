@@ -1004,12 +1004,12 @@ public class GameController : MonoBehaviour
 
             Hashtable args = new Hashtable();
             args.Add("path", GetPath(building1, building2));
-            args.Add("speed", 30f);
+            args.Add("speed", Cow.MOVEMENT_SPEED);
             args.Add("easetype", iTween.EaseType.linear);
             args.Add("orienttopath", true);
             // Cows start staggered by 0.05 s, and the second player's cows are offset by half a
             // step so the two herds do not overlap.
-            args.Add("delay", n * 0.05f + CurrentPlayer * 0.5f * 0.05f);
+            args.Add("delay", n * Cow.DELAY_BETWEEN_COWS + CurrentPlayer * 0.5f * Cow.DELAY_BETWEEN_COWS);
             args.Add("onstart", "Show");
             args.Add("onstarttarget", obj);
             args.Add("oncomplete", "OnUnitCompletedPath");
@@ -1029,7 +1029,7 @@ public class GameController : MonoBehaviour
         GameObject cow = (GameObject)args;
         Hashtable anim = new Hashtable();
         anim.Add("position", cow.GetComponent<Cow>().HomeBuilding.GetComponent<Building>().Door);
-        anim.Add("speed", 30f);
+        anim.Add("speed", Cow.MOVEMENT_SPEED);
         anim.Add("easetype", iTween.EaseType.linear);
         anim.Add("orienttopath", true);
         anim.Add("oncomplete", "OnUnitEnteredBuilding");
