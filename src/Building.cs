@@ -500,7 +500,6 @@ public class Building : MonoBehaviour
   void CaptureAnim(int defeatedPlayer, int numUnits)
   {
     Hashtable h = new Hashtable();
-    h.Clear();
     h.Add("amount", new Vector3(0.2f, 1f, 0.2f));
     h.Add("speed", 100f);
     h.Add("time", 1f);

@@ -97,8 +97,8 @@ public class EnemyAI : MonoBehaviour {
                     numEnemyUnits += firstScript.StoredUnits[player];
                     // Planned transfers are only partly counted: with GuessCorrectness 0.3, an
                     // incoming 10 adds 3 enemy units.
-                    numEnemyUnits += (int)Mathf.Round(GuessCorrectness *firstScript.InputTransferDelta[player]);;
-                    numEnemyUnits -= (int)Mathf.Round(GuessCorrectness *firstScript.OutputTransferDelta[player]);;
+                    numEnemyUnits += (int)Mathf.Round(GuessCorrectness *firstScript.InputTransferDelta[player]);
+                    numEnemyUnits -= (int)Mathf.Round(GuessCorrectness *firstScript.OutputTransferDelta[player]);
                 }
             }
 

@@ -350,8 +350,7 @@ public class GameController : MonoBehaviour
         {
             ChangeState(eState.SPECIAL_ABILITIES);
 
-            GameObject gui = GUI;
-            GameGUI gui_comp = gui.GetComponent<GameGUI>();
+            GameGUI gui_comp = GUI.GetComponent<GameGUI>();
             gui_comp.ShowTextbox("People got too suspicius and took back one of your buildings! Be more careful! Mooo!");
         }
         
@@ -369,8 +368,7 @@ public class GameController : MonoBehaviour
             return false;
         }
 
-        GameObject gui = GUI;
-        GameGUI gui_comp = gui.GetComponent<GameGUI>();
+        GameGUI gui_comp = GUI.GetComponent<GameGUI>();
         if (gui_comp.Textbox.active)
         {
             return false;
@@ -1051,8 +1049,7 @@ public class GameController : MonoBehaviour
 
     public void GameOver()
     {
-        GameObject gui = GUI;
-        GameGUI gui_comp = gui.GetComponent<GameGUI>();
+        GameGUI gui_comp = GUI.GetComponent<GameGUI>();
         GameObject go = gui_comp.GameOver;
         go.transform.FindChild("Text").guiText.text = "GAME OVER DAISY";
         go.SetActiveRecursively(true);
@@ -1060,8 +1057,7 @@ public class GameController : MonoBehaviour
 
     public void GameVictory()
     {
-        GameObject gui = GUI;
-        GameGUI gui_comp = gui.GetComponent<GameGUI>();
+        GameGUI gui_comp = GUI.GetComponent<GameGUI>();
         GameObject go = gui_comp.GameOver;
         go.transform.FindChild("Text").guiText.text = "MOO TAKE OVER THE WORLD";
         go.SetActiveRecursively(true);
