@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// One test per job of JOBS.md (J1-J13): each plays the example level as the start does and checks
+/// One test per job the game offers: each plays the example level as the start does and checks
 /// what the player sees or what the job changed.
 /// </summary>
 public class JobTests
@@ -21,7 +21,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J1_StartLevel()
+    public void StartLevel()
     {
         Play.Start();
         string screen = Player.Screen();
@@ -38,7 +38,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_HoverBuilding()
+    public void HoverBuilding()
     {
         Play.Start();
         Do("hover School");
@@ -55,7 +55,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_SelectDeselect()
+    public void SelectDeselect()
     {
         Play.Start();
         Do("click Cowhouse");
@@ -75,7 +75,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_PlanMoves()
+    public void PlanMoves()
     {
         Play.Start();
         Do("click Cowhouse", "hover Farmhouse");
@@ -97,7 +97,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J5_EndTurn()
+    public void EndTurn()
     {
         Play.Start();
         Do("click Cowhouse", "hold Farmhouse 1", "leave", "click ButtonEndTurn");
@@ -123,7 +123,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_SuspicionPunishment()
+    public void SuspicionPunishment()
     {
         Play.Start();
         GameController.Instance.MaxSuspicion = 10;
@@ -141,7 +141,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_Capture()
+    public void Capture()
     {
         Play.Start();
         Play.Building("Farmhouse").StoredUnits[0] = 6;
@@ -158,7 +158,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8_Win()
+    public void Win()
     {
         Play.Start();
         foreach (string name in new string[] { "School", "Barracks" })
@@ -172,7 +172,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9_Retry()
+    public void Retry()
     {
         Play.Start();
         GameController old = GameController.Instance;
@@ -189,7 +189,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_Help()
+    public void Help()
     {
         Play.Start();
         Do("click Cowhouse", "click ButtonBuildingHelp");
@@ -205,7 +205,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_Info()
+    public void Info()
     {
         Play.Start();
         Vector3 cowhouse = Play.Building("Cowhouse").transform.position;
@@ -221,7 +221,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_Camera()
+    public void MoveCamera()
     {
         Play.Start();
         Transform camera = Camera.main.transform;
@@ -240,7 +240,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13_Sounds()
+    public void PlaySounds()
     {
         Play.Start();
         Do("click Cowhouse", "hold Farmhouse 0.5", "leave", "click ButtonEndTurn");
